@@ -303,9 +303,9 @@ namespace Minonex.Services.MySQL.backend
 			{
 				try
 				{
-					server = ( MySQLRemoteInterface ) Activator.GetObject( typeof( MySQLRemoteInterface ), "tcp://" + server + ":19638/MySQL" );
+					server = ( MySQLRemoteInterface ) Activator.GetObject( typeof( MySQLRemoteInterface ), "tcp://" + vscData.ServerName + ":19638/MySQL" );
 
-					m_eblib_RemoteObject = ( MinonexBackendLib.MinonexServiceBackend ) Activator.GetObject( typeof( MinonexBackendLib.ServiceBackendInterface ), "tcp://" + server + ":19638/MinonexServiceBackend" );
+					m_eblib_RemoteObject = ( MinonexBackendLib.MinonexServiceBackend ) Activator.GetObject( typeof( MinonexBackendLib.ServiceBackendInterface ), "tcp://" + vscData.ServerName + ":19638/MinonexServiceBackend" );
 				}
 				catch( Exception e )
 				{
