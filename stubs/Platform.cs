@@ -115,9 +115,15 @@ namespace Minonex.WVH.ServiceBackendPlugin
 	{
 		public string Name;
 
-		public ImportAttribute(string name, string service) : this(name, PluginType.Service, service) {}
+		public ImportAttribute(string name, string service)
+		{
+			Name = name;
+		}
 
-		public ImportAttribute(string name, PluginType type) : this(name, type, null) {}
+		public ImportAttribute(string name, PluginType type)
+		{
+			Name = name;
+		}
 
 		public ImportAttribute(string name, PluginType type, string service)
 		{
