@@ -438,11 +438,12 @@ namespace Minonex.Services.MySQL.backend
 
 		public override void VerifyAccessible()
 		{
-			ServiceController sc = new ServiceController("MySql",Data.ServerName);
-
-			// Any state other than Running, including StartPending, counts as inaccessible.
-			if(sc.Status != ServiceControllerStatus.Running)
-				throw new Exception("MySQL service is not running");
+			using(ServiceController sc = new ServiceController("MySql",Data.ServerName))
+			{
+				// Any state other than Running, including StartPending, counts as inaccessible.
+				if(sc.Status != ServiceControllerStatus.Running)
+					throw new Exception("MySQL service is not running");
+			}
 		}
 	}
 }
