@@ -412,7 +412,7 @@ namespace Minonex.Services.MySQL.backend
 		{
 			Hashtable values = new Hashtable();
 			// The URL is the server FQDN with /phpmyadmin appended; no scheme is added.
-			string url = (string) RegistryManager.GetValue(Registry.LocalMachine, Minonex.WVH.Constants.SDPKEY, "ServerFQDN") + "/phpmyadmin";
+			string url = RegistryManager.GetValue(Registry.LocalMachine, Minonex.WVH.Constants.SDPKEY, "ServerFQDN") + "/phpmyadmin";
 
 			values.Add("url", url);
 			return (EDictionary) values;
