@@ -29,7 +29,7 @@ namespace SetGlobalConfig
 				PrintUsage();
 				return;
 			}
-			string ispuserid = args[0];
+			string ispusername = args[0];
 			string password = args[1];
 			string category = args[2];
 			string name = args[3];
@@ -61,7 +61,7 @@ namespace SetGlobalConfig
 			////////////////////////////////////////////////////////////////////
 			// Connect to Provisioning Engine
 			ProvEngineConn pConn = new ProvEngineConn();
-			pConn.SetLoginInfo(ispuserid, password, Minonex.WVH.LoginRole.Administrator);
+			pConn.SetLoginInfo(ispusername, password, Minonex.WVH.LoginRole.Administrator);
 			WvhLib.EDictionary config;
 			try
 			{
