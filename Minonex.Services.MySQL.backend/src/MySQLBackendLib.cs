@@ -280,7 +280,7 @@ namespace Minonex.Services.MySQL.backend
 		private MySQLRemoteInterface server;
 
 		// local only
-		private MinonexBackendLib.MinonexServiceBackend m_eblib_RemoteObject;
+		private MinonexBackendLib.MinonexServiceBackend m_BackendLibRemoteObject;
 
 		[Import("homedir", PluginType.Site)]
 		private StringProperty	HomeDirectory		= null;
@@ -297,7 +297,7 @@ namespace Minonex.Services.MySQL.backend
 			{
 				server = new MySQLBackendServer(site);
 
-				m_eblib_RemoteObject = new MinonexBackendLib.MinonexServiceBackend();
+				m_BackendLibRemoteObject = new MinonexBackendLib.MinonexServiceBackend();
 			}
 			else
 			{
@@ -305,7 +305,7 @@ namespace Minonex.Services.MySQL.backend
 				{
 					server = ( MySQLRemoteInterface ) Activator.GetObject( typeof( MySQLRemoteInterface ), "tcp://" + vscData.ServerName + ":19638/MySQL" );
 
-					m_eblib_RemoteObject = ( MinonexBackendLib.MinonexServiceBackend ) Activator.GetObject( typeof( MinonexBackendLib.ServiceBackendInterface ), "tcp://" + vscData.ServerName + ":19638/MinonexServiceBackend" );
+					m_BackendLibRemoteObject = ( MinonexBackendLib.MinonexServiceBackend ) Activator.GetObject( typeof( MinonexBackendLib.ServiceBackendInterface ), "tcp://" + vscData.ServerName + ":19638/MinonexServiceBackend" );
 				}
 				catch( Exception e )
 				{
@@ -364,7 +364,7 @@ namespace Minonex.Services.MySQL.backend
 				string databaseDataFolder = string.Format( @"{0}\data\{1}", mysqlPath, site.Name.Replace('.', '_') );
 				string dataFolder = string.Format( @"{0}\{1}", datafolderpath, c_mysql_data );
 
-				m_eblib_RemoteObject.RecursiveDirectoryCopy(
+				m_BackendLibRemoteObject.RecursiveDirectoryCopy(
 					databaseDataFolder,
 					dataFolder,
 					excludeFiles
@@ -388,7 +388,7 @@ namespace Minonex.Services.MySQL.backend
 				string dataFolder = string.Format( @"{0}\{1}", datafolderpath, c_mysql_data );
 				string databaseDataFolder = string.Format( @"{0}\data\{1}", mysqlPath, site.Name.Replace('.', '_') );
 
-				m_eblib_RemoteObject.RecursiveDirectoryCopy(
+				m_BackendLibRemoteObject.RecursiveDirectoryCopy(
 					dataFolder,
 					databaseDataFolder,
 					excludeFiles
